@@ -1,0 +1,95 @@
+using System;
+
+using Rhino.Commands;
+
+[CommandStyle(Style.ScriptRunner)]
+public class Command_UK : Command
+{
+  public override string EnglishName
+  {
+    get { return "UK"; }
+  }
+
+  protected override Rhino.Commands.Result RunCommand(Rhino.RhinoDoc doc, Rhino.Commands.RunMode mode)
+  {
+    // A throw before _ghDoc is assigned keeps it null, so each run retries until one load
+    // succeeds.
+    if (_ghDoc is null)
+    {
+      var archive = new GH_IO.Serialization.GH_Archive();
+      var mgr = new System.Resources.ResourceManager("ScriptCode", System.Reflection.Assembly.GetExecutingAssembly());
+      string definition = mgr.GetString("UK");
+      definition = DecryptString(definition);
+      if (_definitionName.EndsWith(".gh", StringComparison.OrdinalIgnoreCase))
+      {
+        // Decrypted text must be valid Base64 here, else FormatException propagates out of
+        // RunCommand.
+        byte[] binary_archive = System.Convert.FromBase64String(definition);
+        // allow exceptions to bubble up...
+        archive.Deserialize_Binary(binary_archive);
+      }
+      else
+      {
+        archive.Deserialize_Xml(definition);
+      }
+      _ghDoc = new Grasshopper.Kernel.GH_Document();
+      // Reads the chunk named "Definition" into the new document.
+      archive.ExtractObject(_ghDoc, "Definition");
+    }
+
+    var ghPlugInObject = Rhino.RhinoApp.GetPlugInObject("Grasshopper");
+    var ghPlugInType = ghPlugInObject.GetType();
+    // Reflection lets this build run against Grasshopper plug-ins that lack RunAsCommand; those
+    // get Failure.
+    var methInfo = ghPlugInType.GetMethod("RunAsCommand");
+    if (methInfo is null)
+    {
+      Rhino.RhinoApp.WriteLine("GrasshopperPlayer functionality not found. Make sure you are runninng at least Rhino 7");
+      return Rhino.Commands.Result.Failure;
+    }
+
+    // Simple way of clearing the current solution
+    _ghDoc.ExpireSolution();
+
+    // Args to RunAsCommand:
+    //  Document to run
+    //  Command object that is running this document
+    //  RhinoDocument that Grasshopper is targeting
+    //  Command run mode
+    return (Rhino.Commands.Result)methInfo.Invoke(ghPlugInObject, new object[] { _ghDoc, this, doc, mode });
+  }
+ 
+  /// <summary>
+  /// Uses Rijndael symmetric algorithm to decrypt text.
+  /// </summary>
+  /// <param name="text">The ciphered text to decrypt.</param>
+  /// <returns>A decrypted version of <paramref name="text"/>.</returns>
+  private string DecryptString(string text)
+  {
+    // The only caller passes GetString's result, which is null for a missing entry.
+    if (text is null) throw new ArgumentNullException("text");
+
+    if (text.Length == 0) return string.Empty;
+
+    byte[] talon = System.Convert.FromBase64String(text);
+
+    var alg = new System.Security.Cryptography.RijndaelManaged();
+    alg.KeySize = 128;
+    alg.BlockSize = 128;
+    Guid guid = new Guid("00000000-0000-0000-0000-000000000000");
+    alg.Key = guid.ToByteArray();
+    alg.IV = guid.ToByteArray();
+    alg.Mode = System.Security.Cryptography.CipherMode.CBC;
+    alg.Padding = System.Security.Cryptography.PaddingMode.PKCS7;
+
+    System.Security.Cryptography.ICryptoTransform trans = alg.CreateDecryptor();
+    // Wrong key, wrong IV or corrupted data fails padding removal and throws
+    // CryptographicException.
+    byte[] final = trans.TransformFinalBlock(talon, 0, talon.Length);
+
+    return System.Text.Encoding.UTF8.GetString(final);
+  }
+
+  private string _definitionName = "UK.gh";
+  private Grasshopper.Kernel.GH_Document _ghDoc;
+}

@@ -1,0 +1,94 @@
+using System;
+
+using Rhino.Commands;
+
+[CommandStyle(Style.ScriptRunner)]
+public class Command_YK : Command
+{
+  public override string EnglishName
+  {
+    get { return "YK"; }
+  }
+
+  protected override Rhino.Commands.Result RunCommand(Rhino.RhinoDoc doc, Rhino.Commands.RunMode mode)
+  {
+    // Loaded lazily and cached; on any earlier throw _ghDoc stays null and the next run starts
+    // over.
+    if (_ghDoc is null)
+    {
+      var archive = new GH_IO.Serialization.GH_Archive();
+      var mgr = new System.Resources.ResourceManager("ScriptCode", System.Reflection.Assembly.GetExecutingAssembly());
+      // GetString returns null for a missing key, which DecryptString turns into
+      // ArgumentNullException.
+      string definition = mgr.GetString("YK");
+      definition = DecryptString(definition);
+      if (_definitionName.EndsWith(".gh", StringComparison.OrdinalIgnoreCase))
+      {
+        byte[] binary_archive = System.Convert.FromBase64String(definition);
+        // allow exceptions to bubble up...
+        archive.Deserialize_Binary(binary_archive);
+      }
+      else
+      {
+        archive.Deserialize_Xml(definition);
+      }
+      _ghDoc = new Grasshopper.Kernel.GH_Document();
+      archive.ExtractObject(_ghDoc, "Definition");
+    }
+
+    var ghPlugInObject = Rhino.RhinoApp.GetPlugInObject("Grasshopper");
+    var ghPlugInType = ghPlugInObject.GetType();
+    // Resolved at run time; a null MethodInfo returns Failure before the cached solution is
+    // expired.
+    var methInfo = ghPlugInType.GetMethod("RunAsCommand");
+    if (methInfo is null)
+    {
+      Rhino.RhinoApp.WriteLine("GrasshopperPlayer functionality not found. Make sure you are runninng at least Rhino 7");
+      return Rhino.Commands.Result.Failure;
+    }
+
+    // Simple way of clearing the current solution
+    _ghDoc.ExpireSolution();
+
+    // Args to RunAsCommand:
+    //  Document to run
+    //  Command object that is running this document
+    //  RhinoDocument that Grasshopper is targeting
+    //  Command run mode
+    return (Rhino.Commands.Result)methInfo.Invoke(ghPlugInObject, new object[] { _ghDoc, this, doc, mode });
+  }
+ 
+  /// <summary>
+  /// Uses Rijndael symmetric algorithm to decrypt text.
+  /// </summary>
+  /// <param name="text">The ciphered text to decrypt.</param>
+  /// <returns>A decrypted version of <paramref name="text"/>.</returns>
+  private string DecryptString(string text)
+  {
+    if (text is null) throw new ArgumentNullException("text");
+
+    // Empty input short-circuits: no Base64 decoding or decryption, just an empty string.
+    if (text.Length == 0) return string.Empty;
+
+    byte[] talon = System.Convert.FromBase64String(text);
+
+    var alg = new System.Security.Cryptography.RijndaelManaged();
+    alg.KeySize = 128;
+    alg.BlockSize = 128;
+    Guid guid = new Guid("00000000-0000-0000-0000-000000000000");
+    alg.Key = guid.ToByteArray();
+    alg.IV = guid.ToByteArray();
+    alg.Mode = System.Security.Cryptography.CipherMode.CBC;
+    alg.Padding = System.Security.Cryptography.PaddingMode.PKCS7;
+
+    System.Security.Cryptography.ICryptoTransform trans = alg.CreateDecryptor();
+    // Ciphertext not a multiple of 16 bytes, or bad padding from wrong settings, throws
+    // CryptographicException.
+    byte[] final = trans.TransformFinalBlock(talon, 0, talon.Length);
+
+    return System.Text.Encoding.UTF8.GetString(final);
+  }
+
+  private string _definitionName = "YK.gh";
+  private Grasshopper.Kernel.GH_Document _ghDoc;
+}
