@@ -1,0 +1,33 @@
+// Stand-in for RhinoCommon's Rhino.PlugIns: what Rhino does when it loads an .rhp.
+using System;
+using System.Linq;
+using System.Reflection;
+using Rhino.Commands;
+
+namespace Rhino.PlugIns
+{
+  public enum LoadReturnCode { Success }
+
+  public abstract class PlugIn
+  {
+    protected virtual LoadReturnCode OnLoad(ref string errorMessage) => LoadReturnCode.Success;
+
+    /// <summary>
+    /// Loads the assembly, creates its plug-in, calls OnLoad, then creates and registers each
+    /// public command that has a public parameterless constructor.
+    /// </summary>
+    public static PlugIn LoadPlugIn(string path)
+    {
+      var assembly = Assembly.LoadFrom(path);
+      var plugIn = (PlugIn)Activator.CreateInstance(assembly.GetTypes().Single(type => type.IsSubclassOf(typeof(PlugIn))));
+      string errorMessage = null;
+      plugIn.OnLoad(ref errorMessage);
+      foreach (var type in assembly.GetExportedTypes())
+      {
+        if (!type.IsAbstract && type.IsSubclassOf(typeof(Command)) && type.GetConstructor(Type.EmptyTypes) != null)
+          Command.Register((Command)Activator.CreateInstance(type), plugIn);
+      }
+      return plugIn;
+    }
+  }
+}
