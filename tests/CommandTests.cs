@@ -37,4 +37,11 @@ public class CommandTests
     var counts = RunTwiceInBothPlugIns(typeof(Grasshopper.Kernel.GH_Document), name => $"{name}: solved a definition without objects\n{name}: Success\n");
     Assert.Equal(new[] { 39, 38 }, counts);
   }
+
+  [Fact]
+  public void EveryPythonCommandRunsItsScriptOnEveryRun()
+  {
+    var counts = RunTwiceInBothPlugIns(typeof(Rhino.Runtime.PythonScript), name => $"{name}: Success\n");
+    Assert.Equal(new[] { 3, 2 }, counts);
+  }
 }

@@ -1,21 +1,53 @@
-// Stand-in for RhinoCommon's Python host in Rhino.Runtime.
-using System;
+// Stand-in for RhinoCommon's Python host in Rhino.Runtime, handing on to IronPython.
+using IronPython.Hosting;
+using Microsoft.Scripting;
+using Microsoft.Scripting.Hosting;
 
 namespace Rhino.Runtime
 {
   public class PythonScript
   {
-    public static PythonScript Create() => throw new NotImplementedException();
+    static ScriptEngine engine;
+
+    internal readonly ScriptScope Scope;
+
+    PythonScript() { Scope = engine.CreateScope(); }
+
+    /// <summary>A script with its own scope.</summary>
+    public static PythonScript Create()
+    {
+      if (engine == null)
+        engine = Python.CreateEngine();
+      return new PythonScript();
+    }
 
     public RhinoDoc ScriptContextDoc { get; set; }
 
-    public void SetVariable(string name, object value) => throw new NotImplementedException();
+    public void SetVariable(string name, object value) => Scope.SetVariable(name, value);
 
-    public PythonCompiledCode Compile(string script) => throw new NotImplementedException();
+    /// <summary>
+    /// Null when the code does not compile. Compiled as statements, so that the code reads __name__
+    /// from the scope.
+    /// </summary>
+    public PythonCompiledCode Compile(string script)
+    {
+      try
+      {
+        return new PythonCompiledCode(engine.CreateScriptSourceFromString(script, SourceCodeKind.Statements).Compile());
+      }
+      catch (SyntaxErrorException)
+      {
+        return null;
+      }
+    }
   }
 
   public class PythonCompiledCode
   {
-    public void Execute(PythonScript scope) => throw new NotImplementedException();
+    readonly CompiledCode code;
+
+    internal PythonCompiledCode(CompiledCode code) { this.code = code; }
+
+    public void Execute(PythonScript scope) => code.Execute(scope.Scope);
   }
 }
