@@ -7,19 +7,14 @@ namespace Rhino.Runtime
 {
   public class PythonScript
   {
-    static ScriptEngine engine;
+    static readonly ScriptEngine engine = Python.CreateEngine();
 
     internal readonly ScriptScope Scope;
 
     PythonScript() { Scope = engine.CreateScope(); }
 
     /// <summary>A script with its own scope.</summary>
-    public static PythonScript Create()
-    {
-      if (engine == null)
-        engine = Python.CreateEngine();
-      return new PythonScript();
-    }
+    public static PythonScript Create() => new PythonScript();
 
     public RhinoDoc ScriptContextDoc { get; set; }
 
