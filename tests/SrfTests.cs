@@ -94,4 +94,17 @@ public class SrfTests : IDisposable
     Assert.Equal("", ClickNewestWindow());
     Assert.False(CapsLockOn);
   }
+
+  [Fact]
+  public void ClosingRhinoStopsTheHook()
+  {
+    Run(Start);
+    Window(otherProcess, Text(7));
+    ClickNewestWindow();
+    Assert.Contains(Text(13), Host.CommandLine(PlugIn.ShutDown));
+
+    Window(thisProcess, Text(7));
+    Assert.Equal("", ClickNewestWindow());
+    Assert.False(CapsLockOn);
+  }
 }

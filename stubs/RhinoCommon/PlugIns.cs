@@ -1,5 +1,6 @@
-// Stand-in for RhinoCommon's Rhino.PlugIns: what Rhino does when it loads an .rhp.
+// Stand-in for RhinoCommon's Rhino.PlugIns: what Rhino does when it loads an .rhp and when it closes.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Rhino.Commands;
@@ -10,7 +11,11 @@ namespace Rhino.PlugIns
 
   public abstract class PlugIn
   {
+    static readonly List<PlugIn> loaded = new List<PlugIn>();
+
     protected virtual LoadReturnCode OnLoad(ref string errorMessage) => LoadReturnCode.Success;
+
+    protected virtual void OnShutdown() { }
 
     /// <summary>
     /// Loads the assembly, creates its plug-in, calls OnLoad, then creates and registers each
@@ -27,7 +32,16 @@ namespace Rhino.PlugIns
         if (!type.IsAbstract && type.IsSubclassOf(typeof(Command)) && type.GetConstructor(Type.EmptyTypes) != null)
           Command.Register((Command)Activator.CreateInstance(type), plugIn);
       }
+      loaded.Add(plugIn);
       return plugIn;
+    }
+
+    /// <summary>Rhino closing: calls OnShutdown on each loaded plug-in.</summary>
+    public static void ShutDown()
+    {
+      foreach (var plugIn in loaded)
+        plugIn.OnShutdown();
+      loaded.Clear();
     }
   }
 }

@@ -18,5 +18,13 @@ namespace srf
             get { return _instance; }
             private set { _instance = value; }
         }
+
+        /// <summary>
+        /// Rhino calls this when it closes, so the mouse hook does not outlive the plug-in.
+        /// </summary>
+        protected override void OnShutdown()
+        {
+            AutoSwitchInputMethodCommand.Instance.Cleanup();
+        }
     }
 }
